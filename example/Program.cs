@@ -8,13 +8,14 @@ using Microsoft.WindowsMobile;
 class Program
 {
     const int Size = 1 << 27; // the track's Mercator grid is 2^27 points wide
+    const double Lat = 39.9087, Lng = 116.3975; // the track's first point
 
     static void Main(string[] args)
     {
         if (args.Length != 1) { Console.WriteLine("usage: dotnet run --project example -- FILE"); return; }
         SMS sms = new SMS();
         ArrayList track = new ArrayList();
-        AddPoint(sms, track, 39.9087, 116.3975);
+        AddPoint(sms, track, Lat, Lng);
         AddPoint(sms, track, 39.9100, 116.4000);
         sms.GetMessageEncoding(track, 0); // 0,0: the fix was lost, the path breaks here
         sms.GetMessageEncoding(track, 0);
@@ -28,9 +29,9 @@ class Program
         Console.WriteLine("KML coordinates: " + kml[1]);
         Console.WriteLine("Length: " + ((double)kml[0]).ToString("f1", CultureInfo.InvariantCulture) + " m");
 
-        Console.WriteLine("First point: " + sms.EncodeSMS(39.9087, 116.3975));
+        Console.WriteLine("First point: " + sms.EncodeSMS(Lat, Lng));
         int zoom = 15;
-        Console.WriteLine("Its tile at zoom " + zoom + ": " + sms.GetMessageStatus(GridX(116.3975) >> (27 - zoom), GridY(39.9087) >> (27 - zoom), zoom));
+        Console.WriteLine("Its tile at zoom " + zoom + ": " + sms.GetMessageStatus(GridX(Lng) >> (27 - zoom), GridY(Lat) >> (27 - zoom), zoom));
 
         sms.SendSMS(track, DateTime.Now.AddMinutes(-10), DateTime.Now, args[0]);
         Console.WriteLine("Saved " + track.Count + " values to " + args[0]);
