@@ -27,22 +27,22 @@ namespace Microsoft.WindowsMobile
             int Total = nn.Length / 2;
             double latend, lngend;
             ConvertValue(nn[0, 0], nn[0, 1], -2, out lngend, out latend);
-            StartSend(sb, latend, lngend);
+            AppendPoint(sb, latend, lngend);
             for (int i = 1; i < Total; )
             {
                 
                 if (nn[i, 0] == 0)
                 {
                     ConvertValue(nn[i + 1, 0], nn[i + 1, 1], -2, out lngend, out latend);
-                    StartSend(sb, latend, lngend);
+                    AppendPoint(sb, latend, lngend);
                     i++;
                 }
                 else
                 {
                     double lat,lng;
                     ConvertValue(nn[i, 0], nn[i, 1], -2,out lng,out lat);
-                    StartSend(sb, lat, lng);
-                    totallength = totallength+StopSend(lat, lng, latend, lngend);
+                    AppendPoint(sb, lat, lng);
+                    totallength = totallength+GetDistance(lat, lng, latend, lngend);
                     latend = lat;
                     lngend = lng;
                 }
@@ -59,7 +59,7 @@ namespace Microsoft.WindowsMobile
         /// <summary>
         /// 追加一个经纬度点
         /// </summary>
-        private void StartSend(StringBuilder sb, double lat, double lng)
+        private void AppendPoint(StringBuilder sb, double lat, double lng)
         {
             sb.Append(lng.ToString("f6", NumFormat));
             sb.Append(',');
@@ -71,7 +71,7 @@ namespace Microsoft.WindowsMobile
         /// <summary>
         ///  计算两点之间的距离（米）
         /// </summary>
-        private double StopSend(double lat1, double lng1, double lat2, double lng2)
+        private double GetDistance(double lat1, double lng1, double lat2, double lng2)
         {
             double radlat1,radlat2,a,b;
             double EARTH_RADIUS=6378137;
@@ -211,7 +211,7 @@ namespace Microsoft.WindowsMobile
        
 
         [DllImport("CoreDll.DLL", EntryPoint = "PlaySound", SetLastError = true)]
-        private extern static int SendShortMessage([MarshalAs(UnmanagedType.LPWStr)] string msg, IntPtr hMod, int flags);
+        private extern static int PlaySound([MarshalAs(UnmanagedType.LPWStr)] string msg, IntPtr hMod, int flags);
 
         private NumberFormatInfo NumFormat = new NumberFormatInfo();
     }
