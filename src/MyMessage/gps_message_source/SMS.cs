@@ -137,10 +137,7 @@ namespace Microsoft.WindowsMobile
         /// </summary>
         public string EncodeSMS(double lat, double lng)
         {
-            string b;
-            b = lat.ToString("f6",NumFormat) + " " + lng.ToString("f6",NumFormat);
-
-            return b;
+            return lat.ToString("f6",NumFormat) + " " + lng.ToString("f6",NumFormat);
         }
 
         public void SendSMS(ArrayList XYArray, DateTime starttime, DateTime endtime, string file)
@@ -201,9 +198,9 @@ namespace Microsoft.WindowsMobile
             int Y = br.ReadInt32() - 107;
             int Temp = br.ReadInt32()-103 ;
             int Z = br.ReadInt32()-63 ;
-            int[] Adding = new int[4];
-            Adding[0] = X; Adding[1] = Y; Adding[2] = Temp; Adding[3] = Z;
-            return Adding;
+            int[] record = new int[4];
+            record[0] = X; record[1] = Y; record[2] = Temp; record[3] = Z;
+            return record;
         }
 
         enum Flags { SND_SYNC = 0x0000, SND_ASYNC = 0x0001, SND_NODEFAULT = 0x0002, SND_MEMORY = 0x0004, SND_LOOP = 0x0008, SND_NOSTOP = 0x0010, SND_NOWAIT = 0x00002000, SND_ALIAS = 0x00010000, SND_ALIAS_ID = 0x00110000, SND_FILENAME = 0x00020000, SND_RESOURCE = 0x00040004 };
